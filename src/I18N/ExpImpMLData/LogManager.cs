@@ -32,7 +32,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
             var type = typeof(LogLevel);
             foreach (var val in Enum.GetValues(type))
             {
-                if (checkLevel.Trim().ToUpperInvariant() == Enum.GetName(type, level).Trim().ToUpperInvariant())
+                if (checkLevel.Trim().ToUpperInvariant() == Enum.GetName(type, val).Trim().ToUpperInvariant())
                 {
                     _logLevel = (LogLevel)val;
                     break;
