@@ -168,12 +168,12 @@ namespace Aras.Tools.I18N.ExpImpMLData
       if (itemCount > 0)
       {
         // Spaces become underscores, e.g. "Life Cycle" gives "Life_Cycle". The existence check
-        // below uses the upper-cased name.
+        // below uses the upper-cased name, with quotes doubled so it stays a valid literal.
         string tableName = itemTypeName.Replace(' ', '_');
         string itemTableVailidityString = string.Format(
           CultureInfo.CurrentCulture,
           "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = N'{0}')",
-          tableName.ToUpper(CultureInfo.CurrentCulture));
+          tableName.ToUpper(CultureInfo.CurrentCulture).Replace("'", "''"));
 
         StringBuilder writeBuilder = new StringBuilder();
         StringBuilder requestBuilder = new StringBuilder();
@@ -193,7 +193,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
           requestBuilder.Length = 0;
 
-          requestBuilder.AppendLine("UPDATE [innovator].[" + tableName + "] SET ");
+          requestBuilder.AppendLine("UPDATE [innovator].[" + tableName.Replace("]", "]]") + "] SET ");
 
           foreach (KeyValuePair<string, SqlParameter> iter in props)
           {
@@ -207,7 +207,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
                 // Single quotes are doubled so the value stays inside the N'...' literal, e.g.
                 // O'Neil becomes O''Neil.
                 requestBuilder.Append(
-                "[" + iter.Key + "] = N'" +
+                "[" + iter.Key.Replace("]", "]]") + "] = N'" +
                 parameter.Value.ToString().Replace("'", "''") + "'");
 
                 prop_index++;
@@ -222,7 +222,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
              {
                 requestBuilder.Append("[");
                 requestBuilder.Append(
-                   iter.Key + "] = '" + iter.Value.Value.ToString().Replace("'", "''"));
+                   iter.Key.Replace("]", "]]") + "] = '" + iter.Value.Value.ToString().Replace("'", "''"));
                 requestBuilder.Append("'");
                 // Every condition ends in " AND ", so the is_current clause appended next
                 // completes the WHERE.
