@@ -58,7 +58,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 			{
 				// The file name, minus its folder and the ".xml" extension, is the item type name,
 				// so package subfolders import into the same table.
-				string itName = fileName.Substring(fileName.LastIndexOf(@"\", StringComparison.Ordinal) + 1).Replace(".xml", "");
+				string itName = Path.GetFileNameWithoutExtension(fileName);
 
 				string tableName = _injectionData.GetTableNameFromFileName(itName);
 
