@@ -10,7 +10,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
     {
         private static string Label(string table, string column, string id)
         {
-            return (string)Tool.Query("SELECT " + column + " FROM [innovator].[" + table + "] WHERE id = '" + id + "'");
+            return (string)Tool.Query("SELECT " + column + " FROM [innovator].[" + table + "] WHERE id = @p0", id);
         }
 
         [Fact]
@@ -35,7 +35,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
             }
             finally
             {
-                Tool.Query("UPDATE [innovator].[VALUE] SET label_de = 'Rot' WHERE id = 'V_RED'");
+                Tool.Query("UPDATE [innovator].[VALUE] SET label_de = @p0 WHERE id = @p1", "Rot", "V_RED");
             }
         }
 
@@ -69,7 +69,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
             }
             finally
             {
-                Tool.Query("UPDATE [innovator].[FILTER_VALUE] SET label_de = 'Groß' WHERE id = 'FV_LARGE'");
+                Tool.Query("UPDATE [innovator].[FILTER_VALUE] SET label_de = @p0 WHERE id = @p1", "Groß", "FV_LARGE");
             }
         }
 

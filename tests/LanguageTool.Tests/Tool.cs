@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.Globalization;
 using System.IO;
@@ -71,18 +72,26 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
         }
 
         /// <summary>
-        /// Runs a statement on the stand-in database and returns the first column of its first row.
+        /// Runs a statement on the stand-in database, with the values as @p0, @p1 ..., and returns
+        /// the first column of its first row.
         /// </summary>
-        internal static object Query(string sql)
+        internal static object Query(string sql, params string[] values)
         {
             string connectionString = string.Format(CultureInfo.InvariantCulture, "server=localhost;uid={0};pwd={1};database={2}", Login, Password, Database);
             using (var connection = new SqlConnection(connectionString))
             {
                 connection.Open();
                 using (var command = new SqlCommand(sql, connection))
-                using (SqlDataReader reader = command.ExecuteReader())
                 {
-                    return reader.Read() ? reader[0] : null;
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        command.Parameters.Add("@p" + i.ToString(CultureInfo.InvariantCulture), SqlDbType.NVarChar).Value = values[i];
+                    }
+
+                    using (SqlDataReader reader = command.ExecuteReader())
+                    {
+                        return reader.Read() ? reader[0] : null;
+                    }
                 }
             }
         }
