@@ -44,11 +44,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
         {
             string folder = Tool.NewFolder();
             Directory.CreateDirectory(Path.Combine(folder, "Core"));
-            File.WriteAllText(Path.Combine(folder, "Core", "Filter Value.xml"),
-                "<Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet><Table>" +
-                "<Row><Cell><Data>keyed_name</Data></Cell><Cell><Data>config_id</Data></Cell><Cell><Data>__name</Data></Cell><Cell><Data>en</Data></Cell><Cell><Data>de</Data></Cell></Row>" +
-                "<Row><Cell><Data>Large</Data></Cell><Cell><Data>FV_LARGE</Data></Cell><Cell><Data>label</Data></Cell><Cell><Data>Large</Data></Cell><Cell><Data>Riesig</Data></Cell></Row>" +
-                "</Table></Worksheet></Workbook>");
+            File.WriteAllText(Path.Combine(folder, "Core", "Filter Value.xml"), Tool.Spreadsheet(new[] { "Large", "FV_LARGE", "label", "Large", "Riesig" }));
             File.WriteAllText(Path.Combine(folder, "ItemType.xml"),
                 "<export><Item type=\"ItemType\" keyed_name=\"Nope\" config_id=\"IT_NOPE\"><property __name=\"label\" en=\"Nope\" de=\"Nein\"/></Item></export>");
             File.WriteAllText(Path.Combine(folder, "Nothing.xml"), "<export/>");

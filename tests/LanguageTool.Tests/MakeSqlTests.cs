@@ -8,13 +8,6 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
 {
     public class MakeSqlTests
     {
-        private const string Spreadsheet =
-            "<Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet><Table>" +
-            "<Row><Cell><Data>keyed_name</Data></Cell><Cell><Data>config_id</Data></Cell><Cell><Data>__name</Data></Cell><Cell><Data>en</Data></Cell><Cell><Data>de</Data></Cell></Row>" +
-            "<Row><Cell><Data>Red</Data></Cell><Cell><Data>V_RED</Data></Cell><Cell><Data>label</Data></Cell><Cell><Data>Red</Data></Cell><Cell><Data>Rot</Data></Cell></Row>" +
-            "<Row><Cell><Data>Red</Data></Cell><Cell><Data>V_RED</Data></Cell><Cell><Data>description</Data></Cell><Cell><Data>red colour</Data></Cell><Cell><Data>rote Farbe</Data></Cell></Row>" +
-            "</Table></Worksheet></Workbook>";
-
         private static string MakeSql(string itemTypes, params (string Name, string Text)[] files)
         {
             string folder = Tool.NewFolder();
@@ -45,7 +38,9 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
             string script = MakeSql(
                 "<itemtype name=\"ItemType\"/><itemtype name=\"Value\"/>",
                 ("ItemType.xml", export.ToString()),
-                ("Value.xml", Spreadsheet));
+                ("Value.xml", Tool.Spreadsheet(
+                    new[] { "Red", "V_RED", "label", "Red", "Rot" },
+                    new[] { "Red", "V_RED", "description", "red colour", "rote Farbe" })));
 
             Assert.Contains("UPDATE [innovator].[ItemType] SET \n[label_de] = N'Typ 1' WHERE [config_id] = 'C1' AND  [is_current] = '1'\n", script);
             Assert.Contains("[label_de] = N'O''Neil''s' WHERE [config_id] = 'CQuote'", script);

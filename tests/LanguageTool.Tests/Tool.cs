@@ -62,6 +62,18 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
         }
 
         /// <summary>
+        /// Spreadsheet XML (Workbook/Worksheet/Table) of the columns keyed_name, config_id, __name,
+        /// en and de, with one row for each line of cells given.
+        /// </summary>
+        internal static string Spreadsheet(params string[][] rows)
+        {
+            var rowsWithHeader = new[] { new[] { "keyed_name", "config_id", "__name", "en", "de" } }.Concat(rows);
+            return "<Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet><Table>" +
+                string.Concat(rowsWithHeader.Select(cells => "<Row>" + string.Concat(cells.Select(cell => "<Cell><Data>" + cell + "</Data></Cell>")) + "</Row>")) +
+                "</Table></Worksheet></Workbook>";
+        }
+
+        /// <summary>
         /// Writes a config file into a folder of its own, apart from the data folders it is used with.
         /// </summary>
         internal static string WriteConfig(string elements)
