@@ -41,9 +41,10 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
             string folder = Tool.NewFolder();
             string config = Tool.WriteConfig("");
             string log = Path.Combine(folder, "logs", "tool.log");
+            string[] args = { "-make_sql:" + Path.Combine(folder, "update.sql"), "-language_code:de", "-folder:" + folder, "-config_file:" + config, "-log_file:" + log };
 
-            Tool.Result first = Tool.Run("-make_sql:" + Path.Combine(folder, "update.sql"), "-language_code:de", "-folder:" + folder, "-config_file:" + config, "-log_file:" + log);
-            Tool.Run("-make_sql:" + Path.Combine(folder, "update.sql"), "-language_code:de", "-folder:" + folder, "-config_file:" + config, "-log_file:" + log);
+            Tool.Result first = Tool.Run(args);
+            Tool.Run(args);
 
             Assert.Equal(0, first.ExitCode);
             Assert.DoesNotContain("Creating started...", first.Output);
