@@ -14,7 +14,8 @@ if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
 fi
 version="$(ls /usr/lib/postgresql | sort -V | tail -n 1)"
 pg_lsclusters -h | grep -q "^$version main " || pg_createcluster "$version" main
-pg_ctlcluster "$version" main status >/dev/null 2>&1 || pg_ctlcluster "$version" main start
+# pg_ctlcluster status trusts a pid file that a machine restored from an image may hold: ask the server itself.
+pg_isready -q || pg_ctlcluster "$version" main start
 
 as_postgres() { runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 "$@"; }
 as_postgres -c "DO \$\$ BEGIN
