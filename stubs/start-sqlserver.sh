@@ -15,7 +15,8 @@ fi
 version="$(ls /usr/lib/postgresql | sort -V | tail -n 1)"
 pg_lsclusters -h | grep -q "^$version main " || pg_createcluster "$version" main
 # pg_ctlcluster status trusts a pid file that a machine restored from an image may hold: ask the server itself.
-pg_isready -q || pg_ctlcluster "$version" main start
+# A server the machine is still starting refuses a second start: wait for it and ask again.
+for try in 1 2 3 4 5; do pg_isready -q && break; pg_ctlcluster "$version" main start || sleep 2; done
 
 as_postgres() { runuser -u postgres -- psql -q -v ON_ERROR_STOP=1 "$@"; }
 as_postgres -c "DO \$\$ BEGIN
