@@ -36,6 +36,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
 
             Assert.Equal(0, result.ExitCode);
             Assert.Contains("Export completed successfully.", result.Output);
+            Assert.DoesNotContain("pwd=" + Tool.Password, result.Output);
             Assert.Contains("ItemType 'List' doesn't have multilingual properties.", result.Output);
             Assert.False(File.Exists(Path.Combine(folder, "List.xml")));
 

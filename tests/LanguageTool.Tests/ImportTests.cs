@@ -28,6 +28,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
 
                 Assert.Equal(0, result.ExitCode);
                 Assert.Contains("1 row(s) updated for 'VALUE' itemtype.", result.Output);
+                Assert.DoesNotContain("pwd=" + Tool.Password, result.Output);
                 Assert.Equal("Rot (neu)", Label("VALUE", "label_de", "V_RED"));
                 Assert.Equal("Rouge", Label("VALUE", "label_fr", "V_RED"));
                 Assert.Equal("Red", Label("VALUE", "label", "V_RED"));

@@ -274,7 +274,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 				Directory.CreateDirectory(Environment.DataFolder);
 			}
 
-			LanguageToolMutualMethods.Log("Connect to database {0}", Environment.DatabaseConnectionString);
+			LanguageToolMutualMethods.Log("Connect to database {0}", Environment.DatabaseName);
 			using (var connection = new SqlConnection(Environment.DatabaseConnectionString))
 			{
 				connection.Open();

@@ -111,7 +111,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
 			public InjectionData()
 			{
-				LanguageToolMutualMethods.Log("Connect to database {0}", Environment.DatabaseConnectionString);
+				LanguageToolMutualMethods.Log("Connect to database {0}", Environment.DatabaseName);
 				_connection = new SqlConnection(Environment.DatabaseConnectionString);
 				_connection.Open();
 			}
