@@ -71,6 +71,17 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
         }
 
         [Fact]
+        public void ImportStopsWithoutTheLanguageTable()
+        {
+            string config = Tool.WriteConfig(Tool.DatabaseElement(Tool.Database + "_nolanguage"));
+
+            Tool.Result result = Tool.Run("-import", "-folder:" + Tool.NewFolder(), "-config_file:" + config);
+
+            Assert.Contains("Import failed.", result.Output);
+            Assert.DoesNotContain("Import completed successfully.", result.Output);
+        }
+
+        [Fact]
         public void ImportOfAMissingFolderFails()
         {
             string config = Tool.WriteConfig(Tool.DatabaseElement(Tool.Database));

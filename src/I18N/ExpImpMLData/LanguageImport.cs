@@ -50,9 +50,13 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
 			LanguageToolMutualMethods.Log("Import started...");
 			string[] fileNames = _injectionData.GetFileNames();
-			// May return null when the database lacks language support; only the updates that use
-			// this value depend on it.
+			// Null when the database lacks language support; the import then stops, as it has
+			// already logged the failure.
 			Dictionary<string, string> supportedLanguages = _injectionData.GetSupportedLanguages(ref _requestedLanguages);
+			if (supportedLanguages == null)
+			{
+				return;
+			}
 
 			foreach (string fileName in fileNames)
 			{
