@@ -17,7 +17,7 @@ namespace Aras.Tools.I18N.ExpImpMLData.Tests
         public void ImportUpdatesTheCurrentRowOfAnExportedFile()
         {
             string folder = Tool.NewFolder();
-            string config = Tool.WriteConfig(Tool.DatabaseElement(Tool.Database) + "<languages list=\"de,fr\"/><packages list=\"*\"/><itemtype name=\"Value\"><where>is_current = '1'</where></itemtype>");
+            string config = Tool.WriteConfig(Tool.DatabaseElement(Tool.Database) + "<languages list=\"de,fr\"/><packages list=\"*\"/><itemtype name=\"Value\"><properties list=\"nothing, label\"/><where>is_current = '1'</where></itemtype>");
             Assert.Equal(0, Tool.Run("-export", "-folder:" + folder, "-config_file:" + config).ExitCode);
             string packaged = Path.Combine(folder, "Core", "Value.xml");
             File.WriteAllText(packaged, File.ReadAllText(packaged).Replace("de=\"Rot\"", "de=\"Rot (neu)\"").Replace("fr=\"Rouge\"", "fr=\"\"").Replace("en=\"Red\"", "en=\"Changed\""));

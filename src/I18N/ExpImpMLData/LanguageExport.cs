@@ -47,13 +47,12 @@ namespace Aras.Tools.I18N.ExpImpMLData
 				ArrayList props = new ArrayList();
 				if (node != null)
 				{
-					// Property names are lower-cased and split on commas without trimming, so
-					// "name, description" yields " description", which later fails the
-					// multilingual check and is logged as missing.
+					// Property names are lower-cased, split on commas and trimmed, so
+					// "name, description" yields "name" and "description".
 					string propList = node.GetAttribute("list").Trim().ToLowerInvariant();
 					if (!string.IsNullOrEmpty(propList))
 					{
-						props = new ArrayList(propList.Split(','));
+						props = new ArrayList(Array.ConvertAll(propList.Split(','), prop => prop.Trim()));
 					}
 				}
 				// An empty list means "export every multilingual property of this item type".

@@ -59,9 +59,8 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
                     if (!string.IsNullOrEmpty(list))
                     {
-                        // The names are not trimmed after splitting, so "a, b" yields " b", which
-                        // will not match.
-                        updateProps = new ArrayList(list.Split(','));
+                        // Each name is trimmed, so "a, b" yields "a" and "b".
+                        updateProps = new ArrayList(Array.ConvertAll(list.Split(','), prop => prop.Trim()));
                     }
                 }
 
