@@ -230,6 +230,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 				catch (SqlException ex)
 				{
 					LanguageToolMutualMethods.LogException("Failed to export items of the '{0}' itemtype: {1} {2}", itemType.Name, ex.Message, ex.StackTrace);
+					throw;
 				}
 			}
 			return items;
