@@ -33,8 +33,8 @@ namespace Aras.Tools.I18N.ExpImpMLData
             // The configured language maps to a "_code" column suffix; the default language maps
             // to no suffix, which GetUpdateParameters later skips.
             _supportedLanguages.Add(Settings.Default.language_code, String.Format(CultureInfo.CurrentCulture, "_{0}", Settings.Default.language_code));
-            // If the configured code equals the default code, Add throws on the duplicate key.
-            _supportedLanguages.Add(Environment.DefaultLanguageCode, "");
+            // If the configured code equals the default code, the default's empty suffix replaces it.
+            _supportedLanguages[Environment.DefaultLanguageCode] = "";
         }
 
         public class ExternalData : IExternalData
@@ -103,6 +103,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
                     string[] files = externalData.NamesForProcessing;
                     ReadFilesAndWriteSql(files, sqlOutput);
                 }
+                LanguageToolMutualMethods.Log("SQL queries were successfully written to the {0}.", Settings.Default.PathForSqlFile);
             }
             catch (ArgumentNullException exception)
             {
@@ -132,10 +133,6 @@ namespace Aras.Tools.I18N.ExpImpMLData
             {
                 LanguageToolMutualMethods.LogException(message + exception.Message + exception.StackTrace);
             }
-
-            // This success message is logged even after one of the handlers above has logged a
-            // failure.
-            LanguageToolMutualMethods.Log("SQL queries were successfully written to the {0}.", Settings.Default.PathForSqlFile);
         }
 
         public interface IExternalData

@@ -73,12 +73,12 @@ namespace Aras.Tools.I18N.ExpImpMLData
       _itemTypesForUpdate = LanguageToolMutualMethods.getItemTypes(config);
       _supportedLanguages = new Dictionary<string, string>();
       // Columns for the configured language get the suffix "_<code>", e.g. "de" gives "_de".
-      // English columns have no suffix. If language_code is "en", the second Add throws
-      // ArgumentException for the duplicate key.
+      // English columns have no suffix. If language_code is "en", its entry keeps no suffix and
+      // GetUpdateParameters skips it as the default language.
       _supportedLanguages.Add(
         Properties.Settings.Default.language_code, 
         string.Format(CultureInfo.CurrentCulture, "_{0}", Properties.Settings.Default.language_code));
-      _supportedLanguages.Add("en", "");
+      _supportedLanguages["en"] = "";
     }
 
     public void Create()
@@ -101,6 +101,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
           ReadFilesAndWriteSql(files, writer);
         }
+        LanguageToolMutualMethods.Log("SQL queries were successfully written to the {0}.", Properties.Settings.Default.PathForSqlFile);
       }
       catch (ArgumentNullException ex)
       {
@@ -130,8 +131,6 @@ namespace Aras.Tools.I18N.ExpImpMLData
       {
         LanguageToolMutualMethods.LogException(errorMessage + ex.Message + ex.StackTrace);
       }
-      // This line runs whether or not one of the handlers above logged a failure.
-      LanguageToolMutualMethods.Log("SQL queries were successfully written to the {0}.", Properties.Settings.Default.PathForSqlFile);
     }
 
     [SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities")]
