@@ -43,7 +43,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
         /// <summary>
         /// Returns true only when a LANGUAGE table exists and has both a code column and a suffix
-        /// column. Each failed check is logged at High level.
+        /// column. Each failed check is logged at Low level, so it always shows.
         /// </summary>
         internal static bool CheckDatabaseForLanguageSupport(SqlConnection connection)
         {
@@ -99,7 +99,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
         private static void LogException(string msg)
         {
-            LogManager.Log(msg, LogLevel.High);
+            LogManager.Log(msg, LogLevel.Low);
         }
 
         #endregion
