@@ -146,9 +146,13 @@ namespace Aras.Tools.I18N.ExpImpMLData
         Directory.CreateDirectory(directory);
       }
 
-      // Closes the last open block. With no translated items, the output holds only END and GO.
-      result.AppendLine("END");
-      result.AppendLine("GO");
+      // Closes the last open block. With no translated items, no block was opened and the output
+      // is empty.
+      if(rowCount > 0)
+      {
+        result.AppendLine("END");
+        result.AppendLine("GO");
+      }
       File.WriteAllText(outputPath, result.ToString());
     }
 
