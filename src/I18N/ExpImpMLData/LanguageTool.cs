@@ -95,12 +95,12 @@ namespace Aras.Tools.I18N.ExpImpMLData
         [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
         private static bool ParseArguments(IEnumerable<string> args)
         {
-            var mayBeOneMoreProblem = false;
+            var showUsage = false;
             foreach (var arg in args)
             {
                 // After a problem has been flagged, the loop stops at the next argument, so later
                 // arguments are not applied.
-                if (mayBeOneMoreProblem)
+                if (showUsage)
                 {
                     break;
                 }
@@ -121,7 +121,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
                     case "--h":
                     case "-help":
                     case "--help":
-                        mayBeOneMoreProblem = true;
+                        showUsage = true;
                         break;
 
                     // Only the "-name:value" form is parsed here. An argument with no leading '-'
@@ -172,7 +172,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
                                     break;
                                 default:
                                     LogManager.Log("Unknown parameter: " + arg);
-                                    mayBeOneMoreProblem = true;
+                                    showUsage = true;
                                     break;
                             }
                         }
@@ -180,7 +180,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
                 }
             }
 
-            return mayBeOneMoreProblem;
+            return showUsage;
         }
       
 
