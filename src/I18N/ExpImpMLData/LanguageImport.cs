@@ -29,7 +29,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 			LanguageToolMutualMethods.LoadDatabaseSettings(config);
 			_requestedLanguages = LanguageToolMutualMethods.GetRequestedLanguages(config);
 
-			_itForImport = LanguageToolMutualMethods.getItemTypes(config);
+			_itForImport = LanguageToolMutualMethods.GetItemTypes(config);
 		}
 
 		public void Dispose()

@@ -28,7 +28,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         #endregion
         public LanguageSqlCreator(XmlNode config)
         {
-            _itemTypesForUpdate = LanguageToolMutualMethods.getItemTypes(config);
+            _itemTypesForUpdate = LanguageToolMutualMethods.GetItemTypes(config);
             _supportedLanguages = new Dictionary<string, string>();
             // The configured language maps to a "_code" column suffix; the default language maps
             // to no suffix, which GetUpdateParameters later skips.

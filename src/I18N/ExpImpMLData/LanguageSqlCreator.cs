@@ -70,7 +70,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
     public LanguageSqlCreator(XmlNode config)
     {
-      _itemTypesForUpdate = LanguageToolMutualMethods.getItemTypes(config);
+      _itemTypesForUpdate = LanguageToolMutualMethods.GetItemTypes(config);
       _supportedLanguages = new Dictionary<string, string>();
       // Columns for the configured language get the suffix "_<code>", e.g. "de" gives "_de".
       // English columns have no suffix. If language_code is "en", its entry keeps no suffix and

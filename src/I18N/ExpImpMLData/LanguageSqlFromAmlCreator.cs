@@ -66,7 +66,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Design", "CA1059:MembersShouldNotExposeCertainConcreteTypes", MessageId = "System.Xml.XmlNode")]
     public LanguageSqlFromAmlCreator(XmlElement config) : this(
-        LanguageToolMutualMethods.getItemTypes(config).Keys.ToArray(),
+        LanguageToolMutualMethods.GetItemTypes(config).Keys.ToArray(),
         Properties.Settings.Default.language_code,
         Properties.Settings.Default.folder,
         Properties.Settings.Default.PathForSqlFile)

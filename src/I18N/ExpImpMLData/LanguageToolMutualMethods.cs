@@ -43,7 +43,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         #endregion
 
         [SuppressMessage("Microsoft.Globalization", "CA1304:SpecifyCultureInfo", MessageId = "System.String.ToLower")]
-        internal static Dictionary<string, ArrayList> getItemTypes(XmlNode config)
+        internal static Dictionary<string, ArrayList> GetItemTypes(XmlNode config)
         {
             Dictionary<string, ArrayList> dictItemTypes = new Dictionary<string, ArrayList>();
 
@@ -90,8 +90,8 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
             for (; col < columns; col++)
             {
-                string zpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Row'][position()=1]/*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (col + 1).ToString(CultureInfo.InvariantCulture));
-                string colName = table.SelectSingleNode(zpath).InnerText;
+                string xpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Row'][position()=1]/*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (col + 1).ToString(CultureInfo.InvariantCulture));
+                string colName = table.SelectSingleNode(xpath).InnerText;
 
                 if (colName == "__name")
                 {
@@ -107,8 +107,8 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
             for (int j = col; j < columns; j++)
             {
-                string zpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Row'][position()=1]/*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (j + 1).ToString(CultureInfo.InvariantCulture));
-                multiLingProps.Add(table.SelectSingleNode(zpath).InnerText);
+                string xpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Row'][position()=1]/*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (j + 1).ToString(CultureInfo.InvariantCulture));
+                multiLingProps.Add(table.SelectSingleNode(xpath).InnerText);
             }
 
             XmlNodeList rows = table.SelectNodes("*[local-name() = 'Row'][position()!=1]");
@@ -150,17 +150,17 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
                 // If there is no keyed_name column, IndexOf returns -1, so the XPath position
                 // becomes 0 and matches nothing, and the lookup below throws.
-                string zpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (metaData.IndexOf("keyed_name") + 1).ToString(CultureInfo.InvariantCulture));
+                string xpath = string.Format(CultureInfo.InvariantCulture, "*[local-name() = 'Cell'][position()={0}]/*[local-name() = 'Data']", (metaData.IndexOf("keyed_name") + 1).ToString(CultureInfo.InvariantCulture));
                 // Append the following rows with the same keyed name to the current item
-                while (rows[r].SelectSingleNode(zpath).InnerText == cells[metaData.IndexOf("keyed_name")].InnerText)
+                while (rows[r].SelectSingleNode(xpath).InnerText == cells[metaData.IndexOf("keyed_name")].InnerText)
                 {
-                    XmlNodeList nextCels = rows[r].SelectNodes("*[local-name() = 'Cell']");
+                    XmlNodeList nextCells = rows[r].SelectNodes("*[local-name() = 'Cell']");
                     XmlNode alteredProperty = result.CreateNode(XmlNodeType.Element, "property", "");
 
                     for (int i = metaSize; i < columns; i++)
                     {
                         XmlAttribute attr = result.CreateAttribute("", multiLingProps[i - metaSize], "");
-                        attr.Value = nextCels[i].InnerText;
+                        attr.Value = nextCells[i].InnerText;
                         alteredProperty.Attributes.Append(attr);
                     }
 
