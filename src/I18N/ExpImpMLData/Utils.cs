@@ -22,10 +22,10 @@ namespace Aras.Tools.I18N.ExpImpMLData
                 {
                     while (reader.Read())
                     {
-                        string languageSuffix = reader["code"].ToString();
-                        if (requestedLanguages.ContainsKey(languageSuffix) || requestedLanguages.Keys.Count == 0) // requested language is in supported languages list
+                        string languageCode = reader["code"].ToString();
+                        if (requestedLanguages.ContainsKey(languageCode) || requestedLanguages.Keys.Count == 0) // requested language is in supported languages list
                         {
-                            supportedLanguages[languageSuffix] = reader["suffix"].ToString();
+                            supportedLanguages[languageCode] = reader["suffix"].ToString();
                         }
                     }
                 }
