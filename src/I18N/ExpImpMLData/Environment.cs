@@ -13,7 +13,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         /// Null until ApplyDatabaseSettings is called; until then every value comes from
         /// application settings.
         /// </summary>
-        private static IDictionary _dbConnectionString;
+        private static IDictionary _databaseSettings;
 
         public static string LogFile
         {
@@ -25,7 +25,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         {
             get
             {
-                return Aras.Tools.I18N.ExpImpMLData.Properties.Settings.Default.log_level;
+                return Settings.Default.log_level;
             }
         }
 
@@ -33,22 +33,22 @@ namespace Aras.Tools.I18N.ExpImpMLData
         {
             get
             {
-                return Aras.Tools.I18N.ExpImpMLData.Properties.Settings.Default.folder;
+                return Settings.Default.folder;
             }
         }
 
         public static void ApplyDatabaseSettings(IDictionary dbSettings)
         {
-            _dbConnectionString = dbSettings;
+            _databaseSettings = dbSettings;
         }
 
         public static string DatabaseName
         {
             get
             {
-                if (_dbConnectionString != null && _dbConnectionString.Contains("db"))
+                if (_databaseSettings != null && _databaseSettings.Contains("db"))
                 {
-                    return _dbConnectionString["db"].ToString();
+                    return _databaseSettings["db"].ToString();
                 }
                 else
                 {
@@ -61,9 +61,9 @@ namespace Aras.Tools.I18N.ExpImpMLData
         {
             get
             {
-                if (_dbConnectionString != null && _dbConnectionString.Contains("server"))
+                if (_databaseSettings != null && _databaseSettings.Contains("server"))
                 {
-                    return _dbConnectionString["server"].ToString();
+                    return _databaseSettings["server"].ToString();
                 }
                 else
                 {
@@ -76,9 +76,9 @@ namespace Aras.Tools.I18N.ExpImpMLData
         {
             get
             {
-                if (_dbConnectionString != null && _dbConnectionString.Contains("login"))
+                if (_databaseSettings != null && _databaseSettings.Contains("login"))
                 {
-                    return _dbConnectionString["login"].ToString();
+                    return _databaseSettings["login"].ToString();
                 }
                 else
                 {
@@ -91,9 +91,9 @@ namespace Aras.Tools.I18N.ExpImpMLData
         {
             get
             {
-                if (_dbConnectionString != null && _dbConnectionString.Contains("pwd"))
+                if (_databaseSettings != null && _databaseSettings.Contains("pwd"))
                 {
-                    return _dbConnectionString["pwd"].ToString();
+                    return _databaseSettings["pwd"].ToString();
                 }
                 else
                 {
