@@ -240,7 +240,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         /// True when a non-English translation is empty or still equal to the English text,
         /// provided the English value itself is not empty.
         /// </summary>
-        private static bool ItemHasElementsThatMissTranlations(ItemData item, ArrayList translatableProperties, IDictionary<string, string> languageCodes)
+        private static bool ItemHasElementsThatMissTranslations(ItemData item, ArrayList translatableProperties, IDictionary<string, string> languageCodes)
 		{
 			foreach (string language in languageCodes.Keys)
 			{
@@ -280,7 +280,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 				connection.Open();
 				// This provider is only used for item types with special export, which are routed
 				// to packages by source item.
-				var impDataProvider = new ItemTypeDataProvider();
+				var itemTypeDataProvider = new ItemTypeDataProvider();
 
 				// Stops without writing any file when the database lacks language support.
 				if (!Utils.CheckDatabaseForLanguageSupport(connection))
@@ -322,7 +322,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 						string configId = (string)item["config_id"];
 						if (itemType.IsSpecialExport)
 						{
-							Dictionary<string, string> packageByItem = impDataProvider.GetPackagesForItem(itemType.Name, connection);
+							Dictionary<string, string> packageByItem = itemTypeDataProvider.GetPackagesForItem(itemType.Name, connection);
 							string packageName;
 							// Special-export items inherit the package of their source item, but
 							// only when that package was requested.
@@ -407,7 +407,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
 
 	        // Logged only at low verbosity, as a list of items still to translate.
-	        if (ItemHasElementsThatMissTranlations(item, itemType.MultilingualProperties, _supportedLanguages))
+	        if (ItemHasElementsThatMissTranslations(item, itemType.MultilingualProperties, _supportedLanguages))
 	        {
 		        LogManager.Log(node.OuterXml, LogLevel.Low);
 	        }
@@ -422,8 +422,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
         private static bool ItemNodeHasNoElementsWithTranslations(XmlNode node)
         {
-	        XmlNode xmlNode = node.SelectSingleNode("property");
-	        return xmlNode == null;
+	        return node.SelectSingleNode("property") == null;
         }
 
 		[SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities")]
@@ -542,7 +541,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
 			{
 				Name = name;
 				this.rootNodeName = rootNodeName;
-				xmlsForPackagedItemTypes = new Dictionary<string, XmlNode>(); ;
+				xmlsForPackagedItemTypes = new Dictionary<string, XmlNode>();
 			}
 
 			public XmlNode GetXmlForPackagedItemType(string itemType)
