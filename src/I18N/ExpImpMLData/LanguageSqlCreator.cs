@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
@@ -169,7 +168,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
         // Spaces become underscores, e.g. "Life Cycle" gives "Life_Cycle". The existence check
         // below uses the upper-cased name, with quotes doubled so it stays a valid literal.
         string tableName = itemTypeName.Replace(' ', '_');
-        string itemTableVailidityString = string.Format(
+        string tableExistsCondition = string.Format(
           CultureInfo.CurrentCulture,
           "IF EXISTS (SELECT * FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = N'{0}')",
           tableName.ToUpper(CultureInfo.CurrentCulture).Replace("'", "''"));
@@ -188,7 +187,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
           Dictionary<string, SqlParameter> condition = LanguageToolMutualMethods.GetWhereParameters(
             itemNodeList[itemIndex]);
 
-          int prop_index = 0;
+          int propIndex = 0;
 
           requestBuilder.Length = 0;
 
@@ -200,20 +199,20 @@ namespace Aras.Tools.I18N.ExpImpMLData
 
              // DBNull parameters are skipped. An item with no other parameters produces no
              // statement.
-             if (parameter.Value != System.DBNull.Value)
+             if (parameter.Value != DBNull.Value)
              {
-                requestBuilder.Append(prop_index > 0 ? ", " : String.Empty);
+                requestBuilder.Append(propIndex > 0 ? ", " : String.Empty);
                 // Single quotes are doubled so the value stays inside the N'...' literal, e.g.
                 // O'Neil becomes O''Neil.
                 requestBuilder.Append(
                 "[" + iter.Key.Replace("]", "]]") + "] = N'" +
                 parameter.Value.ToString().Replace("'", "''") + "'");
 
-                prop_index++;
+                propIndex++;
              }
           }
 
-          if (prop_index > 0)
+          if (propIndex > 0)
           {
              requestBuilder.Append(" WHERE ");
 
@@ -238,7 +237,7 @@ namespace Aras.Tools.I18N.ExpImpMLData
           // final item.
           if (sqlToWrite.Count == 10 || itemIndex +1 == itemCount && sqlToWrite.Count > 0)
           {
-             writeBuilder.AppendLine(itemTableVailidityString);
+             writeBuilder.AppendLine(tableExistsCondition);
              writeBuilder.AppendLine("BEGIN");
              writeBuilder.Append(String.Join("", sqlToWrite.ToArray()));
              writeBuilder.AppendLine("END");
